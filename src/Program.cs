@@ -19,7 +19,14 @@ namespace PerformanceWindow
                 MutexAccessRule rule = new MutexAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), MutexRights.FullControl, AccessControlType.Allow);
                 MutexSecurity security = new MutexSecurity();
                 security.AddAccessRule(rule);
-                m.SetAccessControl(security);
+                try
+                {
+                    m.SetAccessControl(security);
+                }
+                catch (PlatformNotSupportedException)
+                {
+                    // Mono sets no access rules on a mutex.
+                }
 
                 bool hasHandle = false;
                 try
