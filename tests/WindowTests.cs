@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO.Pipes;
 using System.Windows.Forms;
 using BrightIdeasSoftware;
 using PerformanceCommon;
