@@ -17,12 +17,12 @@ namespace PerformanceWindow.Tests
     /// </summary>
     public class PerformanceDataTests
     {
-        private static ATData Removal(ATData task)
+        private static PerformanceData Fed(params ATData[] tasks)
         {
-            ATData removal = new ATData();
-            removal.Key = task.Key;
-            removal.Reason = Reason.RemoveAt;
-            return removal;
+            PerformanceData data = new PerformanceData();
+            foreach (ATData task in tasks)
+                data.Update(task);
+            return data;
         }
 
         private static List<string> Names(ArrayList model)
@@ -37,14 +37,9 @@ namespace PerformanceWindow.Tests
         [Fact]
         public void ParentsSumTheirChildrenAndSharesAreOfTheWholeLoad()
         {
-            PerformanceData data = new PerformanceData();
-            ATData a = Window.Task("D1", "W1", "C1", 1, "A", 1);
             ATData b = Window.Task("D1", "W1", "C1", 1, "B", 3);
-            ATData c = Window.Task("D2", "W2", "C2", 2, "C", 4);
             b.TotalCalls = 50;
-            data.Update(a);
-            data.Update(b);
-            data.Update(c);
+            PerformanceData data = Fed(Window.Task("D1", "W1", "C1", 1, "A", 1), b, Window.Task("D2", "W2", "C2", 2, "C", 4));
 
             data.GetModel(ViewLevel.Desktop);
             DesktopPerformanceItem d1 = data.GetModel(ViewLevel.Desktop).Cast<DesktopPerformanceItem>().Single(desktop => desktop.Name == "D1");
@@ -62,19 +57,15 @@ namespace PerformanceWindow.Tests
         [Fact]
         public void ARemovedTaskTakesItsEmptyChartWorkspaceAndDesktopWithIt()
         {
-            PerformanceData data = new PerformanceData();
-            ATData a = Window.Task("D1", "W1", "C1", 1, "A", 1);
             ATData b = Window.Task("D1", "W1", "C2", 2, "B", 1);
             ATData c = Window.Task("D2", "W2", "C3", 3, "C", 1);
-            data.Update(a);
-            data.Update(b);
-            data.Update(c);
+            PerformanceData data = Fed(Window.Task("D1", "W1", "C1", 1, "A", 1), b, c);
             data.GetModel(ViewLevel.Desktop);
 
-            data.Update(Removal(b));
+            data.Update(Window.Removal(b));
             Assert.Equal(new[] { "C1", "C3" }, Names(data.GetModel(ViewLevel.Charting)));
 
-            data.Update(Removal(c));
+            data.Update(Window.Removal(c));
             Assert.Equal(new[] { "W1" }, Names(data.GetModel(ViewLevel.Workspace)));
             Assert.Equal(new[] { "D1" }, Names(data.GetModel(ViewLevel.Desktop)));
         }

@@ -122,15 +122,18 @@ namespace PerformanceWindow.Tests
             Send(_client, tasks);
         }
 
+        public static ATData Removal(ATData task)
+        {
+            ATData removal = new ATData();
+            removal.Key = task.Key;
+            removal.Reason = Reason.RemoveAt;
+            return removal;
+        }
+
         public void Remove(params ATData[] tasks)
         {
             foreach (ATData task in tasks)
-            {
-                ATData removal = new ATData();
-                removal.Key = task.Key;
-                removal.Reason = Reason.RemoveAt;
-                Send(removal);
-            }
+                Send(Removal(task));
         }
 
         public static ATData Task(string desktop, string workspace, string chart, int chartId, string name, double load)
