@@ -451,10 +451,10 @@ namespace PerformanceWindow
 				long l = (long)x;
 				// The value is taken as microseconds: TimeSpan counts 100 ns ticks, so each
 				// microsecond is 10 ticks. For example, 1,500,000 µs becomes 15,000,000 ticks,
-				// which is 1.5 s and shows as "0:0:1:500". Fields are not zero-padded, and Hours
-				// excludes whole days, so a total of 25 h shows as 1 h.
+				// which is 1.5 s and shows as "0:0:1:500". Fields are not zero-padded, and whole
+				// days count in the hours, so a total of 25 h shows as 25 h.
 				TimeSpan span = new TimeSpan(l * 10);
-				return String.Format("{0}:{1}:{2}:{3}", span.Hours, span.Minutes, span.Seconds, span.Milliseconds);
+				return String.Format("{0}:{1}:{2}:{3}", (long)span.TotalHours, span.Minutes, span.Seconds, span.Milliseconds);
 			};
 
 			cPercent.ToolTipText = "Percentage of the total EasyLanguage resources currently being used to\ncarry-out real-time calculations.";
@@ -575,21 +575,27 @@ namespace PerformanceWindow
 					{
 						treeView.BeginUpdate();
 
-						// The selection is read before Roots is replaced and restored after the
-						// rebuild.
-						Object selectedObject = treeView.GetSelectedObject();
-						treeView.Roots = model;
-						// This does nothing unless the level or a column choice changed, so a new
-						// level takes effect only on the next tick.
-						UpdateTreeListColumns();
-						RefreshObjects(model);
+						try
+						{
+							// The selection is read before Roots is replaced and restored after the
+							// rebuild.
+							Object selectedObject = treeView.GetSelectedObject();
+							treeView.Roots = model;
+							// This does nothing unless the level or a column choice changed, so a new
+							// level takes effect only on the next tick.
+							UpdateTreeListColumns();
+							RefreshObjects(model);
 
-						// Rebuilding the tree collapses rows that have been expanded. this is why BuildList
-						// is called with the most recent state.
-						treeView.BuildList(true);
+							// Rebuilding the tree collapses rows that have been expanded. this is why BuildList
+							// is called with the most recent state.
+							treeView.BuildList(true);
 
-						treeView.SelectObject(selectedObject);
-						treeView.EndUpdate();
+							treeView.SelectObject(selectedObject);
+						}
+						finally
+						{
+							treeView.EndUpdate();
+						}
 					}
 				}
 			}

@@ -90,7 +90,7 @@ namespace PerformanceWindow
 
             }
 
-
+            Npipes.Dispose();
         }
     }
 }
