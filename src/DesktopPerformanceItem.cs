@@ -36,7 +36,7 @@ namespace PerformanceWindow
             return item;
         }
 
-        public void BuidObjectModel(ATPerformanceItem atItem)
+        public void BuildObjectModel(ATPerformanceItem atItem)
         {
             Name = atItem.Desktop;
 
@@ -47,7 +47,7 @@ namespace PerformanceWindow
 
                 _childs.Add(item);
             }
-            item.BuidObjectModel(atItem);
+            item.BuildObjectModel(atItem);
         }
 
         internal void RemoveChilds(Dictionary<Guid, ATPerformanceItem> data)

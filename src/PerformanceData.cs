@@ -128,7 +128,7 @@ namespace PerformanceWindow
                     desktopItem = new DesktopPerformanceItem(item.Desktop);
                     _desktops.Add(desktopItem);
                 }
-                desktopItem.BuidObjectModel(item);
+                desktopItem.BuildObjectModel(item);
             }
 
             foreach (DesktopPerformanceItem item in _desktops)

@@ -96,7 +96,7 @@ namespace PerformanceWindow
     /// Renames this node to the task's workspace, so the last task added decides the name. Creates
     /// the application node on first sight, then hands the task to it.
     /// </summary>
-    public void BuidObjectModel(ATPerformanceItem atItem)
+    public void BuildObjectModel(ATPerformanceItem atItem)
     {
       Name = atItem.Workspace;
       AppPerformanceItem foundAppPerformanceItem = FindApp(atItem.AppIdentifier);
