@@ -64,24 +64,24 @@ namespace PerformanceWindow
 
         private void PipeFunc(Object state)
         {
-            NamedPipeServerStream Npipes = new NamedPipeServerStream("elum_pipe", PipeDirection.In, 100);
+            NamedPipeServerStream pipe = new NamedPipeServerStream("elum_pipe", PipeDirection.In, 100);
             BinaryFormatter bf = new BinaryFormatter();
             bf.Binder = new ATDataBinder();
 
             PerformanceData data = state as PerformanceData;
 
-            Npipes.WaitForConnection();
+            pipe.WaitForConnection();
 
             WaitCallback callBack = new WaitCallback(PipeFunc);
             ThreadPool.QueueUserWorkItem(callBack, data);
 
 
-            while (Npipes.IsConnected == true)
+            while (pipe.IsConnected == true)
             {
 
                 try
                 {
-                    var item = bf.Deserialize(Npipes) as ATData;
+                    var item = bf.Deserialize(pipe) as ATData;
                     data.Update(item);
                 }
                 catch (Exception)
@@ -90,7 +90,7 @@ namespace PerformanceWindow
 
             }
 
-            Npipes.Dispose();
+            pipe.Dispose();
         }
     }
 }
