@@ -142,7 +142,7 @@ namespace PerformanceWindow
 
         private void UpdatingPercent()
         {
-            double deskLoad = 0f;
+            double deskLoad = 0.0;
 
             foreach(DesktopPerformanceItem item in _desktops)
             {
@@ -154,7 +154,7 @@ namespace PerformanceWindow
 
                 if (0 != deskLoad)
                 {
-                    item.Percent = (double)item.Load /deskLoad;
+                    item.Percent = item.Load /deskLoad;
                 }
 
                 item.UpdatePercent(deskLoad);
