@@ -9,7 +9,7 @@ using Xunit;
 namespace PerformanceWindow.Tests
 {
     /// <summary>
-    /// The jobs of ../shared/jobs.md, through a real MainForm, tasks sent over elum_pipe and the
+    /// What the window does, through a real MainForm, tasks sent over elum_pipe and the
     /// timer's ticks. Each test leaves the level, the menus and the data as it found them.
     /// </summary>
     [Collection("Window")]
@@ -40,7 +40,7 @@ namespace PerformanceWindow.Tests
         }
 
         [Fact]
-        public void J1_StartShowsTheLevelsAndTheDesktopColumnsAndTellsTheHost()
+        public void StartShowsTheLevelsAndTheDesktopColumnsAndTellsTheHost()
         {
             List<string> levels = _window.Run(() =>
             {
@@ -57,27 +57,27 @@ namespace PerformanceWindow.Tests
         }
 
         [Fact]
-        public void J2_TasksFromThePipeAreAddedReplacedAndRemoved()
+        public void TasksFromThePipeAreAddedReplacedAndRemoved()
         {
-            ATData first = Window.Task("J2 desktop", "W", "C", 1, "A", 1);
-            ATData second = Window.Task("J2 desktop", "W", "C", 1, "B", 1);
-            ATData third = Window.Task("J2 desktop", "W", "C", 1, "C", 1);
+            ATData first = Window.Task("Pipe desktop", "W", "C", 1, "A", 1);
+            ATData second = Window.Task("Pipe desktop", "W", "C", 1, "B", 1);
+            ATData third = Window.Task("Pipe desktop", "W", "C", 1, "C", 1);
             try
             {
                 _window.Send(first, second);
-                _window.Until(() => Cell("J2 desktop", "Total Calls") == "200");
+                _window.Until(() => Cell("Pipe desktop", "Total Calls") == "200");
 
                 first.TotalCalls = 150;
                 _window.Send(first);
-                _window.Until(() => Cell("J2 desktop", "Total Calls") == "250");
+                _window.Until(() => Cell("Pipe desktop", "Total Calls") == "250");
 
                 _window.Remove(second);
-                _window.Until(() => Cell("J2 desktop", "Total Calls") == "150");
+                _window.Until(() => Cell("Pipe desktop", "Total Calls") == "150");
 
                 // A second host connection while the first stays open.
                 third.TotalCalls = 7;
                 _window.Send(_window.Connect(), third);
-                _window.Until(() => Cell("J2 desktop", "Total Calls") == "157");
+                _window.Until(() => Cell("Pipe desktop", "Total Calls") == "157");
             }
             finally
             {
@@ -86,37 +86,37 @@ namespace PerformanceWindow.Tests
         }
 
         [Fact]
-        public void J3_TheTreeSumsFormatsColoursAndKeepsOpenRowsAndTheSelection()
+        public void TheTreeSumsFormatsColoursAndKeepsOpenRowsAndTheSelection()
         {
-            ATData a = Window.Task("J3 one", "J3 first", "C1", 1, "A", 3);
-            ATData b = Window.Task("J3 one", "J3 second", "C2", 2, "B", 1);
-            ATData c = Window.Task("J3 two", "J3 third", "C3", 3, "C", 12);
+            ATData a = Window.Task("Tree one", "Tree first", "C1", 1, "A", 3);
+            ATData b = Window.Task("Tree one", "Tree second", "C2", 2, "B", 1);
+            ATData c = Window.Task("Tree two", "Tree third", "C3", 3, "C", 12);
             a.TotalExecTime = 3600000000;
             b.TotalExecTime = 123004000;
             try
             {
                 _window.Send(a, b, c);
-                _window.Until(() => Cell("J3 two", "Total Calls") == "100" && Cell("J3 one", "Total Calls") == "200");
+                _window.Until(() => Cell("Tree two", "Total Calls") == "100" && Cell("Tree one", "Total Calls") == "200");
 
-                Dictionary<string, string> one = _window.Row("Desktop", "J3 one");
+                Dictionary<string, string> one = _window.Row("Desktop", "Tree one");
                 Assert.Equal("20", one["Avg Exec Time (microsec)"]);
                 Assert.Equal("1:2:3:4", one["Total Exec Time"]);
                 Assert.Equal(String.Format("{0:P}", 0.25), one["Calc Distribution"]);
-                Assert.Equal(String.Format("{0:P}", 0.75), Cell("J3 two", "Calc Distribution"));
+                Assert.Equal(String.Format("{0:P}", 0.75), Cell("Tree two", "Calc Distribution"));
 
                 // The user opens the desktop with a double click, which also selects it.
-                _window.Pointer(_window.Tree, Middle(RowBounds("Desktop", "J3 one")), "click --repeat 2 1");
-                _window.Until(() => _window.Row("Desktop", "J3 first") != null);
-                int workspace = _window.Rows().FindIndex(row => row["Desktop"] == "J3 second");
+                _window.Pointer(_window.Tree, Middle(RowBounds("Desktop", "Tree one")), "click --repeat 2 1");
+                _window.Until(() => _window.Row("Desktop", "Tree first") != null);
+                int workspace = _window.Rows().FindIndex(row => row["Desktop"] == "Tree second");
                 Assert.Equal(Color.FromArgb(200, 200, 200), _window.Run(() => _window.Tree.Items[workspace].BackColor));
-                int desktop = _window.Rows().FindIndex(row => row["Desktop"] == "J3 one");
+                int desktop = _window.Rows().FindIndex(row => row["Desktop"] == "Tree one");
                 Assert.Equal(Color.FromArgb(40, 40, 40), _window.Run(() => _window.Tree.Items[desktop].BackColor));
 
                 a.TotalCalls = 500;
                 _window.Send(a);
-                _window.Until(() => Cell("J3 one", "Total Calls") == "600");
-                Assert.NotNull(_window.Row("Desktop", "J3 second"));
-                Assert.Equal("J3 one", _window.Run(() => ((PerformanceItem)_window.Tree.GetSelectedObject()).Name));
+                _window.Until(() => Cell("Tree one", "Total Calls") == "600");
+                Assert.NotNull(_window.Row("Desktop", "Tree second"));
+                Assert.Equal("Tree one", _window.Run(() => ((PerformanceItem)_window.Tree.GetSelectedObject()).Name));
             }
             finally
             {
@@ -125,20 +125,20 @@ namespace PerformanceWindow.Tests
         }
 
         [Fact]
-        public void J4_ClickingWorkspaceMakesTheWorkspacesTheRoots()
+        public void ClickingWorkspaceMakesTheWorkspacesTheRoots()
         {
-            ATData task = Window.Task("J4 desktop", "J4 workspace", "C", 1, "A", 1);
+            ATData task = Window.Task("Levels desktop", "Levels workspace", "C", 1, "A", 1);
             try
             {
                 _window.Send(task);
-                _window.Until(() => _window.Row("Desktop", "J4 desktop") != null);
+                _window.Until(() => _window.Row("Desktop", "Levels desktop") != null);
 
                 Rectangle workspace = _window.Run(() => _window.Levels.GetItemRect(1));
                 _window.Pointer(_window.Levels, Middle(workspace), "click 1");
                 _window.Until(() => _window.Headers()[0] == "Workspace");
 
                 Assert.Equal("Desktop", _window.Headers()[1]);
-                Assert.Equal("J4 desktop", _window.Row("Workspace", "J4 workspace")["Desktop"]);
+                Assert.Equal("Levels desktop", _window.Row("Workspace", "Levels workspace")["Desktop"]);
             }
             finally
             {
@@ -148,7 +148,7 @@ namespace PerformanceWindow.Tests
         }
 
         [Fact]
-        public void J5_TheColumnsMenuHidesAndShowsColumns()
+        public void TheColumnsMenuHidesAndShowsColumns()
         {
             ToolStripMenuItem avgCalls = _window.Run(() => _window.MenuItem("Columns", "Avg Calls (per sec)"));
             try
@@ -175,7 +175,7 @@ namespace PerformanceWindow.Tests
         }
 
         [Fact]
-        public void J6_AlwaysOnTopTogglesTopMost()
+        public void AlwaysOnTopTogglesTopMost()
         {
             ToolStripMenuItem onTop = _window.Run(() => _window.MenuItem("Preferences", "Always on top"));
             Assert.True(_window.Run(() => onTop.Checked && _window.Form.TopMost));
@@ -187,23 +187,23 @@ namespace PerformanceWindow.Tests
         }
 
         [Fact]
-        public void J7_ExpandAllOpensEveryRowAndCollapseAllClosesThem()
+        public void ExpandAllOpensEveryRowAndCollapseAllClosesThem()
         {
-            ATData task = Window.Task("J7 desktop", "J7 workspace", "J7 chart", 1, "J7 task", 1);
+            ATData task = Window.Task("Expand desktop", "Expand workspace", "Expand chart", 1, "Expand task", 1);
             ToolStripMenuItem item = _window.Run(() => _window.MenuItem("Expand all"));
             try
             {
                 _window.Send(task);
-                _window.Until(() => _window.Row("Desktop", "J7 desktop") != null);
+                _window.Until(() => _window.Row("Desktop", "Expand desktop") != null);
 
                 _window.Run(() => item.PerformClick());
-                Assert.NotNull(_window.Row("Desktop", "J7 task"));
-                Assert.NotNull(_window.Row("Desktop", "J7 chart"));
+                Assert.NotNull(_window.Row("Desktop", "Expand task"));
+                Assert.NotNull(_window.Row("Desktop", "Expand chart"));
                 Assert.Equal("Collapse all", _window.Run(() => item.Text));
 
                 _window.Run(() => item.PerformClick());
-                Assert.Null(_window.Row("Desktop", "J7 workspace"));
-                Assert.NotNull(_window.Row("Desktop", "J7 desktop"));
+                Assert.Null(_window.Row("Desktop", "Expand workspace"));
+                Assert.NotNull(_window.Row("Desktop", "Expand desktop"));
                 Assert.Equal("Expand all", _window.Run(() => item.Text));
             }
             finally
@@ -215,9 +215,9 @@ namespace PerformanceWindow.Tests
         }
 
         [Fact]
-        public void J8_HoveringShowsATasksStrategiesAndAColumnsDescription()
+        public void HoveringShowsATasksStrategiesAndAColumnsDescription()
         {
-            ATData task = Window.Task("J8 desktop", "W", "C", 1, "J8 task", 1);
+            ATData task = Window.Task("Tooltip desktop", "W", "C", 1, "Tooltip task", 1);
             ToolTipShowingEventArgs cell = null;
             ToolTipShowingEventArgs header = null;
             EventHandler<ToolTipShowingEventArgs> onCell = (sender, e) => cell = e;
@@ -228,9 +228,9 @@ namespace PerformanceWindow.Tests
             {
                 _window.Send(task);
                 _window.SetLevel(ViewLevel.AnalysisTechnique, "Analysis Technique");
-                _window.Until(() => _window.Row("Analysis Technique", "J8 task") != null);
+                _window.Until(() => _window.Row("Analysis Technique", "Tooltip task") != null);
 
-                _window.Pointer(_window.Tree, Middle(RowBounds("Analysis Technique", "J8 task")), "");
+                _window.Pointer(_window.Tree, Middle(RowBounds("Analysis Technique", "Tooltip task")), "");
                 _window.Until(() => cell != null && cell.Text == task.StrategyNames);
                 Assert.IsType<ATPerformanceItem>(cell.Model);
 
@@ -258,7 +258,7 @@ namespace PerformanceWindow.Tests
         }
 
         [Fact]
-        public void J9_F1AsksTheHostForHelpTopic151055()
+        public void F1AsksTheHostForHelpTopic151055()
         {
             _window.Pointer(_window.Tree, new Point(300, 300), "click 1 key F1");
             _window.Until(() => _window.HostLog.Contains("host: show help topic 151055, command 0"));
